@@ -383,6 +383,8 @@ namespace GGG4W
 		//----------------------------------------------------
 		private void OnProgress(TFileInfo info)
 		{
+			// Called on the worker thread: controls are changed on the form's own thread.
+			if (InvokeRequired) { BeginInvoke(new TGraphicSearch.ProgressCallbackHandler(OnProgress), new object[] { info }); return; }
 			msgCurrentFilePath.Text = info.m_filePath;
 		}
 		#endregion
@@ -399,6 +401,7 @@ namespace GGG4W
 		//----------------------------------------------------
 		private void OnHitItem(TFileInfo info)
 		{
+			if (InvokeRequired) { BeginInvoke(new TGraphicSearch.HitItemCallbackHandler(OnHitItem), new object[] { info }); return; }
 			ListViewItem li = new ListViewItem(info.m_matchRate.ToString());
 			li.SubItems.Add(info.m_filePath);
 
@@ -421,6 +424,7 @@ namespace GGG4W
 		//----------------------------------------------------
 		private void OnSearchEnd()
 		{
+			if (InvokeRequired) { BeginInvoke(new TGraphicSearch.SearchEndCallbackHandler(OnSearchEnd)); return; }
 			msgCurrentFilePath.Text = "";
 			// Restores the button caption that was switched to the stop text when the run began.
 			btnSearch.Text = m_rmStrings.GetString("RS_SEARCH");
@@ -578,8 +582,16 @@ namespace GGG4W
 
 			TFileInfo info = (TFileInfo)m_hits[index];
 
-			// Opens the file with whatever program the shell associates with it.
-			System.Diagnostics.Process.Start(info.m_filePath);
+			// Opens the file with whatever program the shell associates with it. Mono's shell
+			// execute runs no handler for a plain file, so on Unix xdg-open is asked directly.
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				System.Diagnostics.Process.Start("xdg-open", "\"" + info.m_filePath + "\"");
+			}
+			else
+			{
+				System.Diagnostics.Process.Start(info.m_filePath);
+			}
 		}
 
 		//---------------------------------------------------

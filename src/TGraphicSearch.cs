@@ -96,7 +96,7 @@ namespace GGG4W
 
       //** 検索開始ディレクトリ・インデックスファイル
       //** どちらも指定がない場合は false
-      if (ret && (m_topDirPath == null && m_indexFilePath == null))
+      if (ret && (String.IsNullOrEmpty(m_topDirPath) && String.IsNullOrEmpty(m_indexFilePath)))
       {
         ret = false;
       }

@@ -276,4 +276,86 @@ namespace GGG4W
 
 	}
 
+	//
+	// チャンク構造->サムネイル
+	//
+	public class TChunkThumb : TChunk
+	{
+		/// <summary>
+		/// サムネイル (TFileInfo.m_thumbnail)
+		/// </summary>
+		public short[]		m_thumbnail;
+
+		//---------------------------------------------------
+		// 名称 : TChunkThumb
+		// 機能 : コンストラクタ
+		// 引数 : なし
+		// 戻値 : なし
+		//         
+		// 機能説明 :
+		//   コンストラクタ
+		//----------------------------------------------------
+		public TChunkThumb() : base()
+		{
+			m_ckID = CKID_THUMB;
+		}
+
+		//---------------------------------------------------
+		// 名称 : TChunkThumb
+		// 機能 : コンストラクタ
+		// 引数 : ck					格納する
+		// 戻値 : なし
+		//         
+		// 機能説明 :
+		//   コンストラクタ
+		//----------------------------------------------------
+		public TChunkThumb(ref TChunk ck) : base()
+		{
+			m_ckID   = ck.m_ckID;
+			m_ckSize = ck.m_ckSize;
+			m_data   = ck.m_data;
+
+			// Each cell is 2 bytes, so the chunk size gives the cell count.
+			m_thumbnail = new short[m_ckSize / 2];
+
+			MemoryStream ms  = new MemoryStream(m_data);
+			BinaryReader br  = new BinaryReader(ms);
+
+			for (int i = 0; i < m_thumbnail.Length; i++)
+			{
+				m_thumbnail[i] = System.Net.IPAddress.NetworkToHostOrder(br.ReadInt16());
+			}
+
+			br.Close();
+			ms.Close();
+		}
+
+		//---------------------------------------------------
+		// 名称 : Write
+		// 機能 : 書き込む
+		// 引数 : bw					バイナリーライター
+		// 戻値 : 書き込んだサイズ
+		//         
+		// 機能説明 :
+		//   書き込む
+		//----------------------------------------------------
+		public override int Write(ref BinaryWriter bw)
+		{
+			m_data = new byte[m_thumbnail.Length * 2];
+
+			MemoryStream ms = new MemoryStream(m_data);
+			BinaryWriter br = new BinaryWriter(ms);
+
+			foreach (short cell in m_thumbnail)
+			{
+				br.Write(System.Net.IPAddress.HostToNetworkOrder(cell));
+			}
+
+			br.Close();
+			ms.Close();
+
+			return base.Write(ref bw);
+		}
+	}
+
 }
