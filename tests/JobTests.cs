@@ -274,8 +274,9 @@ public class JobTests : IDisposable
 	[Fact]
 	public void Job7_DropSetsFolderIndexOrTargetAndTheSearchDialogShowsThem()
 	{
-		MakeIndexDirect();
 		Start();
+		MakeIndex(P("images"), P("index.ggi"));
+		Gs.m_topDirPath = Gs.m_indexFilePath = "";
 		string[] files = { P("images"), P("index.ggi"), P("images/notimage.txt") };
 		DataObject data = new DataObject(DataFormats.FileDrop, files);
 
@@ -286,17 +287,6 @@ public class JobTests : IDisposable
 			dlg.Controls["txtFolder"].Text, dlg.Controls["txtIndexFile"].Text, dlg.Controls["txtTarget"].Text });
 		Assert.Equal(files, shown);
 		Assert.Equal(files, new[] { Gs.m_topDirPath, Gs.m_indexFilePath, Gs.m_target.m_filePath });
-	}
-
-	void MakeIndexDirect()
-	{
-		using (BinaryWriter bw = new BinaryWriter(File.Create(P("index.ggi"))))
-		{
-			BinaryWriter w = bw;
-			TChunkHead head = new TChunkHead();
-			head.m_pixelNumber = 8;
-			head.Write(ref w);
-		}
 	}
 
 	[Fact]
