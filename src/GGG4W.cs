@@ -550,6 +550,7 @@ namespace GGG4W
 				m_gs.m_pixelNumber = m_setting.pixelNumber;
 				m_gs.BeginSearch();
 			}
+			r_dlg.Dispose();
 		}
 
 		//---------------------------------------------------

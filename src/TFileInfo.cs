@@ -103,12 +103,6 @@ namespace GGG4W
 
       for (int i = 0; i < this.m_thumbnailCount; i++)
       {
-        //** 許容値を越えたらそこで判定を終了
-        if (diff >= threshold)
-        {
-          return false;
-        }
-
         int r1 = m_thumbnail[i] >> 8 & 0xF;
         int g1 = m_thumbnail[i] >> 4 & 0xF;
         int b1 = m_thumbnail[i] >> 0 & 0xF;
@@ -133,6 +127,12 @@ namespace GGG4W
 			(b1 != b2) && (b1+1 != b2) && (b1-1 != b2))
         {
           diff++;
+
+          //** 許容値を越えたらそこで判定を終了
+          if (diff > threshold)
+          {
+            return false;
+          }
           continue;
         }
       }

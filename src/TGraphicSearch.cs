@@ -95,8 +95,8 @@ namespace GGG4W
       }
 
       //** 検索開始ディレクトリ・インデックスファイル
-      //** どちらも指定がない場合は false
-      if (ret && (String.IsNullOrEmpty(m_topDirPath) && String.IsNullOrEmpty(m_indexFilePath)))
+      //** 検索方法が使う方の指定がない場合は false
+      if (ret && String.IsNullOrEmpty(m_searchMethod == SEARCH_DIRECTORY ? m_topDirPath : m_indexFilePath))
       {
         ret = false;
       }
@@ -215,7 +215,21 @@ namespace GGG4W
     {
       //** 指定されたディレクトリにあるファイルに対する処理
       {
-        string[] files = Directory.GetFiles(dirPath);
+        string[] files;
+
+        // An unreadable or vanished folder is skipped, and the walk goes on with the rest.
+        try
+        {
+          files = Directory.GetFiles(dirPath);
+        }
+        catch (IOException)
+        {
+          return true;
+        }
+        catch (UnauthorizedAccessException)
+        {
+          return true;
+        }
 
         foreach (string file in files)
         {
@@ -247,7 +261,20 @@ namespace GGG4W
 
       //** サブディレクトリに対して再帰呼び出し
       {
-        string[] subDirs = Directory.GetDirectories(dirPath);
+        string[] subDirs;
+
+        try
+        {
+          subDirs = Directory.GetDirectories(dirPath);
+        }
+        catch (IOException)
+        {
+          return true;
+        }
+        catch (UnauthorizedAccessException)
+        {
+          return true;
+        }
 
         foreach (string subDir in subDirs)
         {
@@ -408,7 +435,8 @@ namespace GGG4W
 
       if (ret)
       {
-        if (m_topDirPath == null || m_topDirPath.Length == 0)
+        if (m_topDirPath == null || m_topDirPath.Length == 0 ||
+          m_indexFilePath == null || m_indexFilePath.Length == 0)
         {
           ret = false;
         }
@@ -470,7 +498,21 @@ namespace GGG4W
     {
       //** 指定されたディレクトリにあるファイルに対する処理
       {
-        string[] files = Directory.GetFiles(dirPath);
+        string[] files;
+
+        // An unreadable or vanished folder is skipped, and the walk goes on with the rest.
+        try
+        {
+          files = Directory.GetFiles(dirPath);
+        }
+        catch (IOException)
+        {
+          return true;
+        }
+        catch (UnauthorizedAccessException)
+        {
+          return true;
+        }
 
         foreach (string file in files)
         {
@@ -510,7 +552,20 @@ namespace GGG4W
 
       //** サブディレクトリに対して再帰呼び出し
       {
-        string[] subDirs = Directory.GetDirectories(dirPath);
+        string[] subDirs;
+
+        try
+        {
+          subDirs = Directory.GetDirectories(dirPath);
+        }
+        catch (IOException)
+        {
+          return true;
+        }
+        catch (UnauthorizedAccessException)
+        {
+          return true;
+        }
 
         foreach (string subDir in subDirs)
         {

@@ -111,12 +111,13 @@ namespace GGG4W
         {
             try
             {
-                // A corrupt or unreadable file leaves pre as a fresh instance with the current
-                // version, so its defaults are copied in and the result is still true.
                 pre = (TSetting) xs.Deserialize( fs );
             }
             catch
             {
+                // A corrupt or unreadable file is taken as no saved settings, like one without a
+                // version.
+                pre.version = 0;
             }
 
             fs.Close();
@@ -156,8 +157,14 @@ namespace GGG4W
         FileStream fs = new FileStream( GetSettingFilePath(), FileMode.Create );
         if ( fs != null )
         {
-            xs.Serialize( fs, this );
-            fs.Close();
+            try
+            {
+                xs.Serialize( fs, this );
+            }
+            finally
+            {
+                fs.Close();
+            }
 
             rc = true;
         }

@@ -108,14 +108,14 @@ public class JobTests : IDisposable
 		Assert.Equal("Search", Caption);
 	}
 
-	string[] Search(string target, string folder, string index, bool byIndex)
+	string[] Search(string target, string folder, string index, bool byIndex, int rate = 70)
 	{
 		Menu("menuSearch_Click", "btnOK", dlg =>
 		{
 			dlg.Controls["txtTarget"].Text = target;
 			dlg.Controls["txtFolder"].Text = folder;
 			dlg.Controls["txtIndexFile"].Text = index;
-			((NumericUpDown)dlg.Controls["numMatchRate"]).Value = 70;
+			((NumericUpDown)dlg.Controls["numMatchRate"]).Value = rate;
 			((NumericUpDown)dlg.Controls["numBits"]).Value = 3;
 			((RadioButton)dlg.Controls[byIndex ? "rbIndexFile" : "rbDirectory"]).Checked = true;
 		});
@@ -163,15 +163,20 @@ public class JobTests : IDisposable
 		Assert.Equal("", current.Text);
 		Assert.True(changes > 0);
 		Assert.Equal(0, offThread);
+		// At 100% only an exact match is listed.
+		Assert.Equal(new[] { "100 " + P("images/like.png") }, Search(P("target.png"), P("images"), "", false, 100));
 	}
 
 	[Fact]
-	public void Job2_EmptyTargetOrNoFolderNorIndexListsNothing()
+	public void Job2_EmptyTargetOrNoFolderNorIndexOrMissingFolderListsNothing()
 	{
 		Start();
 
 		Assert.Empty(Search("", P("images"), "", false));
 		Assert.Empty(Search(P("target.png"), "", "", false));
+		// The folder method with no folder, though an index is set, and a folder that is gone.
+		Assert.Empty(Search(P("target.png"), "", P("index.ggi"), false));
+		Assert.Empty(Search(P("target.png"), P("gone"), "", false));
 	}
 
 	[Fact]
@@ -207,13 +212,17 @@ public class JobTests : IDisposable
 	}
 
 	[Fact]
-	public void Job3_EmptyFolderStartsNoRun()
+	public void Job3_EmptyFolderOrIndexStartsNoRunAndAMissingFolderGivesAnEmptyIndex()
 	{
 		Start();
 
 		MakeIndex("", P("index.ggi"));
+		MakeIndex(P("images"), "");
 
 		Assert.False(File.Exists(P("index.ggi")));
+		MakeIndex(P("gone"), P("index.ggi"));
+		Assert.True(Gs.CheckIndexFile(P("index.ggi")));
+		Assert.Empty(Search(P("target.png"), "", P("index.ggi"), true));
 	}
 
 	[Fact]
