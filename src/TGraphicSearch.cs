@@ -324,12 +324,12 @@ namespace GGG4W
 
         // A path chunk must come before its thumbnail chunk; a thumbnail with no path before it is
         // skipped.
-        if (chunk.m_ckID == "GGPT")
+        if (chunk.m_ckID == TChunk.CKID_PATH)
         {
           TChunkPath chunkPath = new TChunkPath(ref chunk);
           path = chunkPath.m_path;
         }
-        else if (chunk.m_ckID == "GGTM")
+        else if (chunk.m_ckID == TChunk.CKID_THUMB)
         {
           TChunkThumb chunkThumb = new TChunkThumb(ref chunk);
 
@@ -389,7 +389,7 @@ namespace GGG4W
         System.Text.UTF8Encoding enc = new System.Text.UTF8Encoding(); 
         string s = enc.GetString(bin);
 
-        if (s == "GGHD")
+        if (s == TChunk.CKID_HEAD)
         {
           // Rewinds so the whole header chunk is read, tag included.
           ifs.Position = 0;

@@ -23,7 +23,7 @@ namespace GGG4W
         public String indexFilePath; /* index file */
         public Int32 matchRate = 70; /* match rate */
         public Int32 pixelNumber = 8; /* pixel number */
-        public Int32 searchMethod = 0;
+        public Int32 searchMethod = TGraphicSearch.SEARCH_DIRECTORY;
 
     public TSetting()
     {
