@@ -28,10 +28,10 @@ namespace GGG4W
     }
 
     /// <summary>
-    /// Returns false on an empty path or an unreadable image; on success the grid has pixcelNumber
+    /// Returns false on an empty path or an unreadable image; on success the grid has pixelNumber
     /// squared cells.
     /// </summary>
-    public bool MakeThumbnail(int pixcelNumber)
+    public bool MakeThumbnail(int pixelNumber)
     {
       if ((m_filePath == null) || (m_filePath.Length == 0))
       {
@@ -54,8 +54,8 @@ namespace GGG4W
         return false;
       }
 
-      int height = pixcelNumber;
-      int width = pixcelNumber;
+      int height = pixelNumber;
+      int width = pixelNumber;
 
       m_thumbnailCount = height * width;
       m_thumbnail = new short[m_thumbnailCount];
@@ -90,7 +90,7 @@ namespace GGG4W
     /// <summary>
     /// 検索対象とサムネイルを比較し、同じかどうか判定する。
     /// </summary>
-    public bool IsEqualThumbnail(int bits, int pardon, ref TFileInfo info)
+    public bool IsEqualThumbnail(int bits, int matchRate, ref TFileInfo info)
     {
       if (m_thumbnailCount != info.m_thumbnailCount)
       {
@@ -98,7 +98,7 @@ namespace GGG4W
       }
 
       //** しきい値
-      int threshold = CalcPardon(m_thumbnailCount, (100 - pardon));
+      int threshold = CalcPardon(m_thumbnailCount, (100 - matchRate));
       int diff = 0;
 
       for (int i = 0; i < this.m_thumbnailCount; i++)
@@ -152,9 +152,7 @@ namespace GGG4W
       // A file counts as an image when it decodes into an 8x8 grid.
       TFileInfo info = new TFileInfo(filePath);
 
-      bool isImageFile = info.MakeThumbnail(8);
-
-      return isImageFile;
+      return info.MakeThumbnail(8);
     }
   }
 }

@@ -200,12 +200,12 @@ namespace GGG4W
 			m_data = new byte[256];
 
 			MemoryStream ms = new MemoryStream(m_data);
-			BinaryWriter br = new BinaryWriter(ms);
+			BinaryWriter dataWriter = new BinaryWriter(ms);
 
-			br.Write(System.Net.IPAddress.HostToNetworkOrder(m_version));
-			br.Write(System.Net.IPAddress.HostToNetworkOrder(m_pixelNumber));
+			dataWriter.Write(System.Net.IPAddress.HostToNetworkOrder(m_version));
+			dataWriter.Write(System.Net.IPAddress.HostToNetworkOrder(m_pixelNumber));
 
-			br.Close();
+			dataWriter.Close();
 			ms.Close();
 
 			return base.Write(ref bw);
@@ -344,14 +344,14 @@ namespace GGG4W
 			m_data = new byte[m_thumbnail.Length * 2];
 
 			MemoryStream ms = new MemoryStream(m_data);
-			BinaryWriter br = new BinaryWriter(ms);
+			BinaryWriter dataWriter = new BinaryWriter(ms);
 
 			foreach (short cell in m_thumbnail)
 			{
-				br.Write(System.Net.IPAddress.HostToNetworkOrder(cell));
+				dataWriter.Write(System.Net.IPAddress.HostToNetworkOrder(cell));
 			}
 
-			br.Close();
+			dataWriter.Close();
 			ms.Close();
 
 			return base.Write(ref bw);
