@@ -134,7 +134,7 @@ public class JobTests : IDisposable
 	}
 
 	[Fact]
-	public void Job1_StartRestoresSavedWindowPlace()
+	public void StartRestoresSavedWindowPlace()
 	{
 		TSetting saved = new TSetting();
 		saved.location = new Point(40, 30);
@@ -150,7 +150,7 @@ public class JobTests : IDisposable
 	}
 
 	[Fact]
-	public void Job2_FolderSearchListsSimilarImagesUnderTheFolder()
+	public void FolderSearchListsSimilarImagesUnderTheFolder()
 	{
 		Start();
 		TextBox current = (TextBox)Field(m_form, "msgCurrentFilePath");
@@ -168,7 +168,7 @@ public class JobTests : IDisposable
 	}
 
 	[Fact]
-	public void Job2_EmptyTargetOrNoFolderNorIndexOrMissingFolderListsNothing()
+	public void EmptyTargetOrNoFolderNorIndexOrMissingFolderListsNothing()
 	{
 		Start();
 
@@ -180,7 +180,7 @@ public class JobTests : IDisposable
 	}
 
 	[Fact]
-	public void Job3_IndexFileHoldsHeaderThenPathAndThumbnailForEachImage()
+	public void IndexFileHoldsHeaderThenPathAndThumbnailForEachImage()
 	{
 		Start();
 
@@ -212,7 +212,7 @@ public class JobTests : IDisposable
 	}
 
 	[Fact]
-	public void Job3_EmptyFolderOrIndexStartsNoRunAndAMissingFolderGivesAnEmptyIndex()
+	public void EmptyFolderOrIndexStartsNoRunAndAMissingFolderGivesAnEmptyIndex()
 	{
 		Start();
 
@@ -226,7 +226,7 @@ public class JobTests : IDisposable
 	}
 
 	[Fact]
-	public void Job4_IndexSearchListsWhatTheFolderSearchLists()
+	public void IndexSearchListsWhatTheFolderSearchLists()
 	{
 		Start();
 		MakeIndex(P("images"), P("index.ggi"));
@@ -240,7 +240,7 @@ public class JobTests : IDisposable
 	}
 
 	[Fact]
-	public void Job5_SearchButtonStopsARun()
+	public void SearchButtonStopsARun()
 	{
 		for (int i = 0; i < 30; i++) File.Copy(P("images/like.png"), P("images/copy" + i + ".png"));
 		Start();
@@ -254,7 +254,7 @@ public class JobTests : IDisposable
 	}
 
 	[Fact]
-	public void Job6_DoubleClickAndOpenMenuOpenThatRowsFile()
+	public void DoubleClickAndOpenMenuOpenThatRowsFile()
 	{
 		string opened = P("opened.txt");
 		File.WriteAllText(P("xdg-open"), "#!/bin/sh\necho \"$1\" >> '" + opened + "'\n");
@@ -281,7 +281,7 @@ public class JobTests : IDisposable
 	}
 
 	[Fact]
-	public void Job7_DropSetsFolderIndexOrTargetAndTheSearchDialogShowsThem()
+	public void DropSetsFolderIndexOrTargetAndTheSearchDialogShowsThem()
 	{
 		Start();
 		MakeIndex(P("images"), P("index.ggi"));
@@ -299,7 +299,7 @@ public class JobTests : IDisposable
 	}
 
 	[Fact]
-	public void Job8_SettingsAreWrittenOnCloseWhenChangedAndLoadedOnNextStart()
+	public void SettingsAreWrittenOnCloseWhenChangedAndLoadedOnNextStart()
 	{
 		string file = P("config/IXRAVIK/GGG4W.setting");
 		Start();
