@@ -215,18 +215,8 @@ namespace GGG4W
     {
       //** 指定されたディレクトリにあるファイルに対する処理
       {
-        string[] files;
-
-        // An unreadable or vanished folder is skipped, and the walk goes on with the rest.
-        try
-        {
-          files = Directory.GetFiles(dirPath);
-        }
-        catch (IOException)
-        {
-          return true;
-        }
-        catch (UnauthorizedAccessException)
+        string[] files = ListFolder(Directory.GetFiles, dirPath);
+        if (files == null)
         {
           return true;
         }
@@ -261,17 +251,8 @@ namespace GGG4W
 
       //** サブディレクトリに対して再帰呼び出し
       {
-        string[] subDirs;
-
-        try
-        {
-          subDirs = Directory.GetDirectories(dirPath);
-        }
-        catch (IOException)
-        {
-          return true;
-        }
-        catch (UnauthorizedAccessException)
+        string[] subDirs = ListFolder(Directory.GetDirectories, dirPath);
+        if (subDirs == null)
         {
           return true;
         }
@@ -286,6 +267,26 @@ namespace GGG4W
       }
 
       return true;
+    }
+
+    /// <summary>
+    /// Lists a folder's files or sub-folders, or returns null when the folder is unreadable or
+    /// gone, so that both walks skip it and go on with the rest.
+    /// </summary>
+    private static string[] ListFolder(Func<string, string[]> list, string dirPath)
+    {
+      try
+      {
+        return list(dirPath);
+      }
+      catch (IOException)
+      {
+        return null;
+      }
+      catch (UnauthorizedAccessException)
+      {
+        return null;
+      }
     }
 
     /// <summary>
@@ -498,18 +499,8 @@ namespace GGG4W
     {
       //** 指定されたディレクトリにあるファイルに対する処理
       {
-        string[] files;
-
-        // An unreadable or vanished folder is skipped, and the walk goes on with the rest.
-        try
-        {
-          files = Directory.GetFiles(dirPath);
-        }
-        catch (IOException)
-        {
-          return true;
-        }
-        catch (UnauthorizedAccessException)
+        string[] files = ListFolder(Directory.GetFiles, dirPath);
+        if (files == null)
         {
           return true;
         }
@@ -552,17 +543,8 @@ namespace GGG4W
 
       //** サブディレクトリに対して再帰呼び出し
       {
-        string[] subDirs;
-
-        try
-        {
-          subDirs = Directory.GetDirectories(dirPath);
-        }
-        catch (IOException)
-        {
-          return true;
-        }
-        catch (UnauthorizedAccessException)
+        string[] subDirs = ListFolder(Directory.GetDirectories, dirPath);
+        if (subDirs == null)
         {
           return true;
         }
